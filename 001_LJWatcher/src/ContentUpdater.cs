@@ -1,8 +1,8 @@
 using System;
 using System.Threading;
-using LJWatcher.Core;
-using LJWatcher.Core.Log;
-using LJWatcher.Core.LJElements;
+using Core;
+using Core.Log;
+using Core.LJElements;
 
 namespace LJWatcher
 {

@@ -75,7 +75,7 @@ namespace LJWatcher.Gui
 				case PostType.Updated:
 					postsTypeShow.SelectedIndex = 1;
 					break;
-				case PostType.NonRead:
+				case PostType.Unread:
 					postsTypeShow.SelectedIndex = 2;
 					break;
 				default:
@@ -286,7 +286,7 @@ namespace LJWatcher.Gui
 				case 1:
 					return PostType.Updated;
 				case 2:
-					return PostType.NonRead;
+					return PostType.Unread;
 				default:
 					return PostType.All;
 			}

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using LJWatcher.Core.LJElements;
+using Core.LJElements;
 
 namespace LJWatcher.Gui
 {

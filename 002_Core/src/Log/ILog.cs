@@ -1,9 +1,13 @@
 namespace Core.Log
 {
-	public interface ILog
-	{
-		void Write(string text);
-		void WriteLine(string text);
-		void Clear();
-	}
+    /// <summary>
+    /// Sink for progress text; EmptyLog silently discards everything.
+    /// </summary>
+    public interface ILog
+    {
+
+        void Write(string text);
+        void WriteLine(string text);
+        void Clear();
+    }
 }

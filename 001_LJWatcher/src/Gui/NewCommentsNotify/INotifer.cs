@@ -1,4 +1,4 @@
-using LJWatcher.Core.LJElements;
+using Core.LJElements;
 
 namespace LJWatcher.Gui.NewCommentsNotify
 {
