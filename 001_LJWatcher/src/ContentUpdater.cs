@@ -104,7 +104,7 @@ namespace LJWatcher
 				threads[i].Start(new UpdateParam(i));
 			}
 			// Waits in 500 ms slices so cancellation is checked about twice a second.
-			while(!WaitHandle.WaitAll(_resetEvents, 500, true))
+			while(!WaitAll(500))
 			{
 				// если в основном окне нажали на кнопку, то мы должны прекратить загрузки
 				// иначе это будет жрать ресурсы еще долго
@@ -122,6 +122,17 @@ namespace LJWatcher
 					break;
 				}
 			}
+			foreach(ManualResetEvent resetEvent in _resetEvents)
+				resetEvent.Close();
+		}
+
+		// WaitHandle.WaitAll takes no more than 64 handles, so the events are waited on one by one
+		bool WaitAll(int timeout)
+		{
+			foreach(ManualResetEvent resetEvent in _resetEvents)
+				if(!resetEvent.WaitOne(timeout, true))
+					return false;
+			return true;
 		}
 
 		/// <summary>

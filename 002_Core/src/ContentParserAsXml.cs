@@ -45,7 +45,7 @@ namespace Core
 				_log.WriteLine(e.Message);
 				_log.WriteLine(_message.Url);
 				_log.WriteLine("\r\n\r\n" + _content);
-				return;
+				throw new FormatException(e.Message, e);
 			}
 			XmlElement rootElement = xmlDoc.DocumentElement;
 			XmlNodeList tables = rootElement.GetElementsByTagName("table");
@@ -122,6 +122,8 @@ namespace Core
 						throw new FormatException();
 					int imgWidth = int.Parse(imgElement.GetAttribute("width"));
 					int level = imgWidth / 25 + 1;
+					while (level != parent.Level + 1 && parent.Level > 0)
+						parent = parent.Parent;
 					if(level == parent.Level + 1)
 					{
 						XmlNode aNode = table.SelectSingleNode("tr/td/a");
@@ -332,10 +334,13 @@ namespace Core
 				return;
 
 			int scriptEndPos = _content.IndexOf("</script>", scriptPos);
+			if (scriptEndPos == -1)
+				throw new FormatException();
 
 			string first = _content.Substring(0, scriptPos);
 			string second = _content.Substring(scriptEndPos + 9);
 			_content = first + second;
+			RemoveScript();
 		}
 
 		void HtmlToXml(string tag)

@@ -51,6 +51,7 @@ namespace Core
             Request.Proxy=MainFunctions.GetProxy();
             Stream request=Request.GetRequestStream();
             request.Write(byteRequest,0,textRequest.Length);
+            request.Close();
 
             HttpWebResponse Response=(HttpWebResponse)Request.GetResponse();
             Stream response_stream=Response.GetResponseStream();
@@ -105,12 +106,13 @@ namespace Core
 
             Stream request=Request.GetRequestStream();
             request.Write(byteRequest,0,byteRequest.Length);
+            request.Close();
 
             HttpWebResponse Response=(HttpWebResponse)Request.GetResponse();
             Stream response_stream=Response.GetResponseStream();
             StreamReader response_reader=new StreamReader(response_stream,Encoding.UTF8);
             string answer=response_reader.ReadToEnd();
-            _cookies=Response.Cookies;
+            _cookies.Add(Response.Cookies);
             response_reader.Close();
             Response.Close();
 

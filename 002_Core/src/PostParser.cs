@@ -28,7 +28,7 @@ namespace Core
 
             // The name and colon before the title are dropped, so "<title>name: Hello</title>"
             // gives "Hello". Greedy .* runs to the last </title>.
-            string _post_title_template = @"<title>[\w\n-_]*:\s*(?<title>.*)</title>";
+            string _post_title_template = @"<title>[\w\n_-]*:\s*(?<title>.*)</title>";
             _post_title_regexp = new Regex(_post_title_template, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline);
 
             // Greedy .* runs to the last </div> before the clearing br. Nested divs inside the

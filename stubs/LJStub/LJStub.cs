@@ -141,7 +141,7 @@ namespace LJStub
                     }
                 }
                 byte[] answer = Encoding.UTF8.GetBytes(content);
-                Send(stream, string.Format("HTTP/1.1 {0}\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: {1}\r\nConnection: close\r\n{2}\r\n", status, answer.Length, headers));
+                Send(stream, string.Format("HTTP/1.1 {0}\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: {1}\r\nConnection: close\r\nProxy-Connection: close\r\n{2}\r\n", status, answer.Length, headers));
                 stream.Write(answer, 0, answer.Length);
             }
         }

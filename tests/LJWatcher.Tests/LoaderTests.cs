@@ -46,7 +46,7 @@ namespace LJWatcher.Tests
         {
             Post post = new PostLoader(PostUrl, new ListLog(), new CookieCollection()).LoadedPost;
 
-            Assert.Equal("Проверка комментариев", post.Subj);
+            Assert.Equal("Проверка: комментарии", post.Subj);
             Assert.Equal("testuser", post.Info.UserInformation.UserName);
             Assert.Equal("http://l-userpic.livejournal.com/100/1", post.Info.UserInformation.UserpicLink);
             Assert.Contains("Текст поста", post.MainMessage);
@@ -91,6 +91,18 @@ namespace LJWatcher.Tests
             Assert.Equal(6, updater.Result[1].post.AllCommentsCount);
             Assert.Single(log.Lines);
             Assert.Contains("404", log.Lines[0]);
+
+            // more posts than WaitHandle.WaitAll takes at once
+            prm = new UpdateThreadParams();
+            for (int i = 0; i < 65; i++)
+                prm.Add(new Post { Url = PostUrl }, i);
+            prm.log = log;
+            prm.Cookies = new CookieCollection();
+            prm.BackWorker = new BackgroundWorker();
+            updater = new ContentUpdater(prm);
+            updater.StartUpdate();
+            Assert.True(updater.Success, string.Join("\n", log.Lines));
+            Assert.Equal(64, updater.Result[64].index);
         }
 
         [Fact]
@@ -101,6 +113,11 @@ namespace LJWatcher.Tests
             Assert.Equal(".livejournal.com", cookies["ljsession"].Domain);
 
             Assert.Null(new LJFlatServer().GetBaseCookie("testuser", "wrong")["ljsession"]);
+
+            LJFlatServer server = new LJFlatServer();
+            server.Cookies = cookies;
+            server.GetChallenge();
+            Assert.NotNull(server.Cookies["ljsession"]);
         }
     }
 }

@@ -89,6 +89,16 @@ namespace LJWatcher.Gui
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				_DisabledSelBrush.Dispose();
+				_DisabledBrush.Dispose();
+				_EnabledSelBrush.Dispose();
+				_EnabledBrush.Dispose();
+				_linePen.Dispose();
+				_normalFont.Dispose();
+				_updatedFont.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 		#endregion
@@ -359,7 +369,8 @@ namespace LJWatcher.Gui
 		#region List Functions
 		private void listBox_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			_doc.SelectedIndex = _posts[postsList.SelectedIndex].SrcNumber;
+			if ((_doc != null) && (postsList.SelectedIndex != -1))
+				_doc.SelectedIndex = _posts[postsList.SelectedIndex].SrcNumber;
 		}
 
 		private void listBox_DrawItem(object sender, DrawItemEventArgs e)
@@ -402,6 +413,7 @@ namespace LJWatcher.Gui
 					sf.LineAlignment = StringAlignment.Center;
 					sf.Alignment = StringAlignment.Center;
 					e.Graphics.DrawString(text, fnt, br, e.Bounds, sf);
+					sf.Dispose();
 					e.Graphics.DrawLine(_linePen, 
 						0, e.Bounds.Bottom - 1, e.Bounds.Width, e.Bounds.Bottom - 1);
 				}
