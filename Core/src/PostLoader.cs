@@ -276,17 +276,17 @@ namespace Core
       req.CookieContainer.Add(_cookies);
       var html = "";
 
-      using (WebResponse respons = (HttpWebResponse) req.GetResponse())
+      using (HttpWebResponse response = (HttpWebResponse) req.GetResponse())
       {
-        using (var sr = new StreamReader(respons.GetResponseStream()))
+        using (var sr = new StreamReader(response.GetResponseStream()))
         {
           html = sr.ReadToEnd();
         }
         //302 redirect . Change the URL for the new one
-        if (((HttpWebResponse) respons).StatusCode == HttpStatusCode.Found)
+        if (response.StatusCode == HttpStatusCode.Found)
         {
-          _cookies.Add(((HttpWebResponse)respons).Cookies);
-          html = SendRequest(((HttpWebResponse) respons).Headers["Location"]);
+          _cookies.Add(response.Cookies);
+          html = SendRequest(response.Headers["Location"]);
         }
       }
       return html;
