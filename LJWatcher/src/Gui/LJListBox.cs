@@ -379,36 +379,36 @@ namespace LJWatcher.Gui
 			if (_doc != null)
 			{
 				int selectedIndex = _doc.SelectedIndex;
-				int drawei = e.Index;
+				int itemIndex = e.Index;
 
-				if (drawei != -1)
+				if (itemIndex != -1)
 				{
 					Brush br;
-					if (!_posts[drawei].Post.Disabled)
+					if (!_posts[itemIndex].Post.Disabled)
 					{
-						br = (selectedIndex == _posts[drawei].SrcNumber) ? _EnabledSelBrush : _EnabledBrush;
+						br = (selectedIndex == _posts[itemIndex].SrcNumber) ? _EnabledSelBrush : _EnabledBrush;
 					}
 					else
 					{
-						br = (selectedIndex == _posts[drawei].SrcNumber) ? _DisabledSelBrush : _DisabledBrush;
+						br = (selectedIndex == _posts[itemIndex].SrcNumber) ? _DisabledSelBrush : _DisabledBrush;
 					}
 					string subj = (
 						(
-							(_posts[drawei].Post as Post).Subj == null 
+							_posts[itemIndex].Post.Subj == null 
 						)
 						|| (
-							(_posts[drawei].Post as Post).Subj.Length == 0
+							_posts[itemIndex].Post.Subj.Length == 0
 						)
-					) ? "---" : (_posts[drawei].Post as Post).Subj;
+					) ? "---" : _posts[itemIndex].Post.Subj;
 					string text = new StringBuilder().AppendFormat(
 						"{0} \n({1}) - {2}/{3}", 
                         subj, 
-						_posts[drawei].Post.Info.UserInformation.UserName,
-						_posts[drawei].Post.AllCommentsCount,
-						_posts[drawei].Post.NewCommentsCount
+						_posts[itemIndex].Post.Info.UserInformation.UserName,
+						_posts[itemIndex].Post.AllCommentsCount,
+						_posts[itemIndex].Post.NewCommentsCount
 					).ToString();
 
-                    Font fnt = _posts[drawei].Post.IsNewCommentsParent ? _updatedFont : _normalFont;
+                    Font fnt = _posts[itemIndex].Post.IsNewCommentsParent ? _updatedFont : _normalFont;
 					StringFormat sf = new StringFormat();
 					sf.LineAlignment = StringAlignment.Center;
 					sf.Alignment = StringAlignment.Center;
