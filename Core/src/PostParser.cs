@@ -13,7 +13,7 @@ namespace Core
         Regex _post_community_regexp;
         Regex _post_username_regexp;
         Regex _post_title_regexp;
-        Regex _post_message_title_regexp;
+        Regex _post_message_regexp;
         Regex _post_userpic_regexp;
 
         public PostParser()
@@ -33,8 +33,8 @@ namespace Core
 
             // Greedy .* runs to the last </div> before the clearing br. Nested divs inside the
             // body therefore stay in the message.
-            string _post_message_title_template = @"<div class=""b-singlepost-body"">\s*(?<message>.*)</div>\s*<br style='clear: both' />";
-            _post_message_title_regexp = new Regex(_post_message_title_template, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline);
+            string _post_message_template = @"<div class=""b-singlepost-body"">\s*(?<message>.*)</div>\s*<br style='clear: both' />";
+            _post_message_regexp = new Regex(_post_message_template, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline);
 
             string _post_userpic_template = @"<td class=""b-singlepost-author-userpic"">\s*<img src='(?<userpic>http://.*?)'";
             _post_userpic_regexp = new Regex(_post_userpic_template, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline);
@@ -72,7 +72,7 @@ namespace Core
 
         private string GetMessage(string html)
         {
-            MatchCollection mcc = _post_message_title_regexp.Matches(html);
+            MatchCollection mcc = _post_message_regexp.Matches(html);
             String message = "";
             if (mcc.Count == 0)
             {
