@@ -49,9 +49,9 @@ namespace Core
             Request.CookieContainer=new CookieContainer();
 
             Request.Proxy=MainFunctions.GetProxy();
-            Stream request=Request.GetRequestStream();
-            request.Write(byteRequest,0,textRequest.Length);
-            request.Close();
+            Stream request_stream=Request.GetRequestStream();
+            request_stream.Write(byteRequest,0,textRequest.Length);
+            request_stream.Close();
 
             HttpWebResponse Response=(HttpWebResponse)Request.GetResponse();
             Stream response_stream=Response.GetResponseStream();
@@ -79,10 +79,8 @@ namespace Core
 
         protected string GetAuthResponse(string password,string challenge)
         {
-            string challenge_password=ComputeMD5(password);
-            string old1=challenge+challenge_password;
-            string res=ComputeMD5(old1);
-            return res;
+            string password_hash=ComputeMD5(password);
+            return ComputeMD5(challenge+password_hash);
         }
 
         protected string SendRequest(string textRequest)
@@ -104,9 +102,9 @@ namespace Core
             if(_cookies["ljsession"]!=null)
                 Request.Headers.Add("X-LJ-Auth","cookie");
 
-            Stream request=Request.GetRequestStream();
-            request.Write(byteRequest,0,byteRequest.Length);
-            request.Close();
+            Stream request_stream=Request.GetRequestStream();
+            request_stream.Write(byteRequest,0,byteRequest.Length);
+            request_stream.Close();
 
             HttpWebResponse Response=(HttpWebResponse)Request.GetResponse();
             Stream response_stream=Response.GetResponseStream();
